@@ -14,8 +14,7 @@ namespace Aldario.Common.WeakEvents
 
 		public virtual void AddHandler(TEventHandler handler)
 		{
-			Delegate del = handler as Delegate;
-			_handlers.Add(new WeakDelegate<TEventHandler>(del));
+			_handlers.Add(new WeakDelegate<TEventHandler>(handler as Delegate));
 		}
 
 		public virtual void RemoveHandler(TEventHandler handler)
