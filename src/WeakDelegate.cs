@@ -46,8 +46,7 @@ namespace Aldario.Common.WeakEvents
 			Delegate otherDelegate = other as Delegate;
 			if (otherDelegate == null) return false;
 			// Equality means the same target instance and the same method.
-			object target = _targetReference != null ? _targetReference.Target : null;
-			return otherDelegate.Target == target &&
+			return otherDelegate.Target == _targetReference?.Target &&
 					otherDelegate.Method.Equals(_method);
 		}
 
